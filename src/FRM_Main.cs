@@ -7,7 +7,9 @@ using System.Windows.Forms;
 using System.IO;
 using System.IO.Ports;
 using System.Collections;
+using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Text.RegularExpressions;
 
 namespace ITF_8300RXTool
@@ -17,6 +19,87 @@ namespace ITF_8300RXTool
     /// </summary>
     public partial class FRM_Main : Form
     {
+        #region 変数
+
+        /// <summary>
+        /// 設定データ(設定13項目の後に本体の状態)
+        /// </summary>
+        private struct SET_DATA
+        {
+            public byte btscaler_on;                    // スケーラon・off
+            public byte btscaler_asp;                   // スケーラアスペクト
+            public byte btscaler;                       // スケーラー
+            public byte btImageSelect;                  // 画像選択
+            public byte btHDCPSelect;                   // HDCP選択
+            public byte btHDCP_ReSet;                   // HDCP 再認証動作
+            public byte btHDCP_MaskColor;               // HDCP マスク画面色
+            public byte btHDCP_CuttingDetectionTime;    // HDCP 切替検出時間
+            public byte btBTN_Waiting_Times;            // HDCP 切替検出後の待ち時間
+            public byte btBTN_Cutting_Conditions;       // HDCP 切替検出で利用する情報
+            public byte btAcquisitionStartTime;         // 受信開始時間
+            public byte btSDISelect;                    // SDIレベル選択
+            public byte btAnalogAttenuator;             // SDIアナログ出力選択
+            public byte btSDI_H1, btSDI_H2, btSDI_H3, btSDI_H4; // SDI 水平(H4が上位桁)
+            public byte btSDI_V1, btSDI_V2, btSDI_V3, btSDI_V4; // SDI 垂直(V4が上位桁)
+            public byte btInputFormat;                  // 入力フォーマット
+            public byte btFrameRate;                    // フレームレート
+            public byte btSDIError;                     // SDIエラー
+            public byte btHDMI_edid_write;              // 選択中の内蔵EDID
+        }
+
+        /// <summary>
+        /// 受信スレッドからSetStateを呼ぶデリゲート
+        /// </summary>
+        private delegate void DelegateSetState();
+
+        private DelegateSetState DelSet;                // SetStateを呼ぶ
+        private SET_DATA Set_Data;                      // 設定データ
+        private FRM_Connect FM_Cnt;                     // 通信設定画面
+        private Button NowBtn = null;                   // 処理を開始したボタン
+        private string NowSendCmd = "";                 // 送信中のコマンド
+        private int CMB_Erace = 0;                      // 1:コンボボックスの"No Data"を消す
+
+        private bool bConnected = false;                // 接続中
+        private int nConnectType = 0;                   // 0:RS-232C 1:UDP 2:TCP SERVER 3:TCP CLIENT
+        private int nCOMPort = 0;                       // COMポート番号-1
+        private string sSendIP = "127.0.0.1";           // 送信先IPアドレス
+        private int nSendPort = 10001;                  // 送信先ポート
+        private int nReceivePort = 10002;               // 受信ポート
+        private UdpClient UDP_Client = null;
+        private TcpListener TCP_Listener = null;
+        private TcpClient TCP_Client = null;
+
+        private string sVersion = "";                   // "?"の応答
+        private double dbVersion = 0;                   // 本体のプログラムバージョン
+        private string sFPGAVer = "";                   // "VER"の応答(FPGA)
+        private string sDig_EDID1Ver = "";              // "VER"の応答(内蔵EDID1～8)
+        private string sDig_EDID2Ver = "";
+        private string sDig_EDID3Ver = "";
+        private string sDig_EDID4Ver = "";
+        private string sDig_EDID5Ver = "";
+        private string sDig_EDID6Ver = "";
+        private string sDig_EDID7Ver = "";
+        private string sDig_EDID8Ver = "";
+        private string sSDI_H = "";                     // SDI 水平
+        private string sSDI_V = "";                     // SDI 垂直
+
+        #endregion
+
+        #region コンストラクタ
+
+        /// <summary>
+        /// コンストラクタ
+        /// </summary>
+        public FRM_Main()
+        {
+            InitializeComponent();
+
+            DelSet = new DelegateSetState(SetState);
+            FM_Cnt = new FRM_Connect();
+        }
+
+        #endregion
+
         #region メソッド
 
         /// <summary>
@@ -1108,6 +1191,393 @@ namespace ITF_8300RXTool
                 // Rethrowing lets File_Select show its failure message. Fields parsed before the
                 // bad line keep their new values.
                 throw Ex;
+            }
+        }
+
+        #endregion
+
+        #region イベント
+
+        /// <summary>
+        /// 通信設定
+        /// </summary>
+        private void BTN_Connect_Set_Click(object sender, EventArgs e)
+        {
+            ConnectinInfoSetState();
+
+            if (FM_Cnt.ShowDialog(this) == DialogResult.OK)
+            {
+                ConnectinInfoGetState();
+            }
+        }
+
+        /// <summary>
+        /// 設定受信
+        /// </summary>
+        private void BTN_Set_Rcv_Click(object sender, EventArgs e)
+        {
+            NowBtn = BTN_Set_Rcv;
+            Data_Send();
+        }
+
+        /// <summary>
+        /// 設定送信
+        /// </summary>
+        private void BTN_Set_Send_Click(object sender, EventArgs e)
+        {
+            NowBtn = BTN_Set_Send;
+            Data_Send();
+        }
+
+        /// <summary>
+        /// 設定ファイル読込
+        /// </summary>
+        private void BTN_Set_File_Slt_Click(object sender, EventArgs e)
+        {
+            NowBtn = BTN_Set_File_Slt;
+            File_Select();
+        }
+
+        /// <summary>
+        /// 設定ファイル保存
+        /// </summary>
+        private void BTN_Set_File_Save_Click(object sender, EventArgs e)
+        {
+            NowBtn = BTN_Set_File_Save;
+            File_Save();
+        }
+
+        /// <summary>
+        /// 設定ボタン　0なら1に、それ以外なら0にする
+        /// </summary>
+        private void BTN_Setting_Click(object sender, EventArgs e)
+        {
+            if (sender == BTN_scaler_on)
+            {
+                Set_Data.btscaler_on = (byte)(Set_Data.btscaler_on == 0 ? 1 : 0);
+            }
+            else if (sender == BTN_scaler_asp)
+            {
+                Set_Data.btscaler_asp = (byte)(Set_Data.btscaler_asp == 0 ? 1 : 0);
+            }
+            else if (sender == BTN_ImageSelect)
+            {
+                Set_Data.btImageSelect = (byte)(Set_Data.btImageSelect == 0 ? 1 : 0);
+            }
+            else if (sender == BTN_HDCPSelect)
+            {
+                Set_Data.btHDCPSelect = (byte)(Set_Data.btHDCPSelect == 0 ? 1 : 0);
+            }
+            else if (sender == BTN_HDCP_ReSet)
+            {
+                Set_Data.btHDCP_ReSet = (byte)(Set_Data.btHDCP_ReSet == 0 ? 1 : 0);
+            }
+            else if (sender == BTN_HDCP_MaskColor)
+            {
+                Set_Data.btHDCP_MaskColor = (byte)(Set_Data.btHDCP_MaskColor == 0 ? 1 : 0);
+            }
+            else if (sender == BTN_HDCP_CuttingDetectionTime)
+            {
+                Set_Data.btHDCP_CuttingDetectionTime = (byte)(Set_Data.btHDCP_CuttingDetectionTime == 0 ? 1 : 0);
+            }
+            else if (sender == BTN_Cutting_Conditions)
+            {
+                Set_Data.btBTN_Cutting_Conditions = (byte)(Set_Data.btBTN_Cutting_Conditions == 0 ? 1 : 0);
+            }
+
+            SetDataSet();
+        }
+
+        /// <summary>
+        /// 設定コンボボックス　選択された番号を設定データにする
+        /// </summary>
+        private void CMB_Setting_SelectionChangeCommitted(object sender, EventArgs e)
+        {
+            byte btIndex = (byte)((ComboBox)sender).SelectedIndex;
+
+            if (sender == CMB_scaler)
+            {
+                Set_Data.btscaler = btIndex;
+            }
+            else if (sender == CMB_Waiting_Times)
+            {
+                Set_Data.btBTN_Waiting_Times = btIndex;
+            }
+            else if (sender == CMB_AcquisitionStartTime)
+            {
+                Set_Data.btAcquisitionStartTime = btIndex;
+            }
+            else if (sender == CMB_SDISelect)
+            {
+                Set_Data.btSDISelect = btIndex;
+            }
+            else if (sender == CMB_AnalogAttenuator)
+            {
+                Set_Data.btAnalogAttenuator = btIndex;
+            }
+
+            SetDataSet();
+        }
+
+        /// <summary>
+        /// 通信エラーチェック時間内に応答が終わらなかった
+        /// </summary>
+        private void TMR_ConnectError_Tick(object sender, EventArgs e)
+        {
+            TMR_ConnectError.Enabled = false;
+            DisposeConnection();
+            MessageBox.Show("通信エラーです。\n\r接続と通信設定を確認してください", "ITF-8300RXコミュニケーションツール", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+        }
+
+        #endregion
+
+        #region 通信
+
+        /// <summary>
+        /// 接続方法に従って接続し、受信スレッドを起動する
+        /// </summary>
+        private void CreateConnection()
+        {
+            Func<byte[]> Receive;
+
+            if (nConnectType == 0)
+            {
+                SLP_232C.Open();
+                Stream st = SLP_232C.BaseStream;
+                Receive = () => ReadStream(st);
+            }
+            else if (nConnectType == 1)
+            {
+                UdpClient udp = UDP_Client = new UdpClient(nReceivePort);
+                Receive = () =>
+                {
+                    IPEndPoint ep = null;
+                    return udp.Receive(ref ep);
+                };
+            }
+            else
+            {
+                if (nConnectType == 2)
+                {
+                    // 本体からの接続を通信エラーチェック時間まで待つ
+                    TCP_Listener = new TcpListener(IPAddress.Any, nReceivePort);
+                    TCP_Listener.Start();
+                    if (TCP_Listener.Server.Poll(TMR_ConnectError.Interval * 1000, SelectMode.SelectRead) == false)
+                    {
+                        throw new TimeoutException();
+                    }
+                    TCP_Client = TCP_Listener.AcceptTcpClient();
+                }
+                else
+                {
+                    TCP_Client = new TcpClient(sSendIP, nSendPort);
+                }
+                Stream st = TCP_Client.GetStream();
+                Receive = () => ReadStream(st);
+            }
+
+            bConnected = true;
+
+            // MonoではSerialPort.DataReceivedが発生しないので、どの接続方法でもスレッドで受信する
+            Thread th = new Thread(() => ReceiveThread(Receive));
+            th.IsBackground = true;
+            th.Start();
+        }
+
+        /// <summary>
+        /// 受信スレッド　CRまでを1つの応答としてAnalyzCommandに渡す
+        /// </summary>
+        /// <param name="Receive">受信処理(切断されると例外)</param>
+        private void ReceiveThread(Func<byte[]> Receive)
+        {
+            List<byte> lstRcv = new List<byte>();
+
+            try
+            {
+                while (true)
+                {
+                    foreach (byte bt in Receive())
+                    {
+                        lstRcv.Add(bt);
+                        if (bt == 0x0d)
+                        {
+                            AnalyzCommand(lstRcv.ToArray());
+                            lstRcv.Clear();
+                        }
+                    }
+                }
+            }
+            catch
+            {
+                // 切断されたので終了
+            }
+        }
+
+        /// <summary>
+        /// ストリームから受信する　タイムアウトは0バイト、切断は例外
+        /// </summary>
+        private byte[] ReadStream(Stream st)
+        {
+            byte[] btRcv = new byte[256];
+
+            try
+            {
+                int nLen = st.Read(btRcv, 0, btRcv.Length);
+                if (nLen == 0)
+                {
+                    throw new IOException();
+                }
+                Array.Resize(ref btRcv, nLen);
+                return btRcv;
+            }
+            catch (TimeoutException)
+            {
+                return new byte[0];
+            }
+        }
+
+        /// <summary>
+        /// 切断する(受信スレッドからも呼ばれる)
+        /// </summary>
+        private void DisposeConnection()
+        {
+            bConnected = false;
+            SLP_232C.Close();
+
+            if (UDP_Client != null)
+            {
+                UDP_Client.Close();
+                UDP_Client = null;
+            }
+            if (TCP_Client != null)
+            {
+                TCP_Client.Close();
+                TCP_Client = null;
+            }
+            if (TCP_Listener != null)
+            {
+                TCP_Listener.Stop();
+                TCP_Listener = null;
+            }
+        }
+
+        /// <summary>
+        /// コマンド文字列を送信データにする
+        /// </summary>
+        private byte[] CreateCommand(string sCmd)
+        {
+            return Encoding.ASCII.GetBytes(sCmd);
+        }
+
+        /// <summary>
+        /// 接続先に送信する
+        /// </summary>
+        private void SendCommand(byte[] btSend)
+        {
+            if (nConnectType == 0)
+            {
+                SLP_232C.Write(btSend, 0, btSend.Length);
+            }
+            else if (nConnectType == 1)
+            {
+                UDP_Client.Send(btSend, btSend.Length, sSendIP, nSendPort);
+            }
+            else
+            {
+                TCP_Client.GetStream().Write(btSend, 0, btSend.Length);
+            }
+        }
+
+        /// <summary>
+        /// 設定13項目を16進2桁ずつ並べ、CRを付ける
+        /// </summary>
+        private string CreateCommand_SetData()
+        {
+            StringBuilder sb = new StringBuilder();
+
+            foreach (byte bt in GetSetDataList())
+            {
+                sb.Append(bt.ToString("X2"));
+            }
+            return sb.Append("\r").ToString();
+        }
+
+        /// <summary>
+        /// 16進2桁ずつの受信データを1バイト1文字の文字列にする
+        /// </summary>
+        private string Change2_1byte(byte[] btCmd)
+        {
+            StringBuilder sb = new StringBuilder();
+
+            // 最後のCRは対にならないので読まない
+            for (int i = 0; i + 1 < btCmd.Length; i += 2)
+            {
+                sb.Append((char)Convert.ToByte(Encoding.ASCII.GetString(btCmd, i, 2), 16));
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// 受信した設定と本体の状態を構造体に格納する
+        /// </summary>
+        private void SetRcvData_Set(string sSetData)
+        {
+            Set_Data.btscaler_on = (byte)sSetData[0];
+            Set_Data.btscaler_asp = (byte)sSetData[1];
+            Set_Data.btscaler = (byte)sSetData[2];
+            Set_Data.btImageSelect = (byte)sSetData[3];
+            Set_Data.btHDCPSelect = (byte)sSetData[4];
+            Set_Data.btHDCP_ReSet = (byte)sSetData[5];
+            Set_Data.btHDCP_MaskColor = (byte)sSetData[6];
+            Set_Data.btHDCP_CuttingDetectionTime = (byte)sSetData[7];
+            Set_Data.btBTN_Waiting_Times = (byte)sSetData[8];
+            Set_Data.btBTN_Cutting_Conditions = (byte)sSetData[9];
+            Set_Data.btAcquisitionStartTime = (byte)sSetData[10];
+            Set_Data.btSDISelect = (byte)sSetData[11];
+            Set_Data.btAnalogAttenuator = (byte)sSetData[12];
+            Set_Data.btSDI_H1 = (byte)sSetData[13];
+            Set_Data.btSDI_H2 = (byte)sSetData[14];
+            Set_Data.btSDI_H3 = (byte)sSetData[15];
+            Set_Data.btSDI_H4 = (byte)sSetData[16];
+            Set_Data.btSDI_V1 = (byte)sSetData[17];
+            Set_Data.btSDI_V2 = (byte)sSetData[18];
+            Set_Data.btSDI_V3 = (byte)sSetData[19];
+            Set_Data.btSDI_V4 = (byte)sSetData[20];
+            Set_Data.btInputFormat = (byte)sSetData[21];
+            Set_Data.btFrameRate = (byte)sSetData[22];
+            Set_Data.btSDIError = (byte)sSetData[23];
+            Set_Data.btHDMI_edid_write = (byte)sSetData[24];
+        }
+
+        /// <summary>
+        /// 設定13項目を送信・ファイルの順に並べる
+        /// </summary>
+        private byte[] GetSetDataList()
+        {
+            return new byte[] { Set_Data.btscaler_on, Set_Data.btscaler_asp, Set_Data.btscaler, Set_Data.btImageSelect,
+                                Set_Data.btHDCPSelect, Set_Data.btHDCP_ReSet, Set_Data.btHDCP_MaskColor,
+                                Set_Data.btHDCP_CuttingDetectionTime, Set_Data.btBTN_Waiting_Times,
+                                Set_Data.btBTN_Cutting_Conditions, Set_Data.btAcquisitionStartTime,
+                                Set_Data.btSDISelect, Set_Data.btAnalogAttenuator };
+        }
+
+        #endregion
+
+        #region ファイル書き込み
+
+        /// <summary>
+        /// ユーザー設定ファイルを書き込む　File_Selectで読める形(ヘッダの後に1行1項目"値,")
+        /// </summary>
+        private void FileDataWrite_Usr_Mnt_Encdec(string path)
+        {
+            using (StreamWriter sw = new StreamWriter(path, false, Encoding.Default))
+            {
+                sw.WriteLine("ITF-8300RX");
+
+                foreach (byte bt in GetSetDataList())
+                {
+                    sw.WriteLine(bt.ToString() + ",");
+                }
             }
         }
 

@@ -1,0 +1,468 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace ITF_8300RXTool
+{
+    partial class FRM_Main
+    {
+        /// <summary>
+        /// 必要なデザイナー変数です。
+        /// </summary>
+        private System.ComponentModel.IContainer components = null;
+
+        /// <summary>
+        /// 使用中のリソースをすべてクリーンアップします。
+        /// </summary>
+        /// <param name="disposing">マネージド リソースを破棄する場合は true を指定し、その他の場合は false を指定します。</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Windows フォーム デザイナーで生成されたコード
+
+        /// <summary>
+        /// デザイナー サポートに必要なメソッドです。このメソッドの内容を
+        /// コード エディターで変更しないでください。
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            this.BTN_Connect_Set = new Button();
+            this.BTN_Set_Rcv = new Button();
+            this.BTN_Set_Send = new Button();
+            this.BTN_Set_File_Slt = new Button();
+            this.BTN_Set_File_Save = new Button();
+            this.label1 = new Label();
+            this.BTN_scaler_on = new Button();
+            this.label2 = new Label();
+            this.BTN_scaler_asp = new Button();
+            this.label3 = new Label();
+            this.CMB_scaler = new ComboBox();
+            this.label4 = new Label();
+            this.BTN_ImageSelect = new Button();
+            this.label5 = new Label();
+            this.BTN_HDCPSelect = new Button();
+            this.label6 = new Label();
+            this.BTN_HDCP_ReSet = new Button();
+            this.label7 = new Label();
+            this.BTN_HDCP_MaskColor = new Button();
+            this.label8 = new Label();
+            this.BTN_HDCP_CuttingDetectionTime = new Button();
+            this.label9 = new Label();
+            this.CMB_Waiting_Times = new ComboBox();
+            this.label10 = new Label();
+            this.BTN_Cutting_Conditions = new Button();
+            this.label11 = new Label();
+            this.CMB_AcquisitionStartTime = new ComboBox();
+            this.label12 = new Label();
+            this.CMB_SDISelect = new ComboBox();
+            this.label13 = new Label();
+            this.CMB_AnalogAttenuator = new ComboBox();
+            this.label14 = new Label();
+            this.LBL_Ver = new Label();
+            this.label15 = new Label();
+            this.LBL_FPGAVer = new Label();
+            this.label16 = new Label();
+            this.LBL_SDI_H = new Label();
+            this.label17 = new Label();
+            this.LBL_SDI_V = new Label();
+            this.label18 = new Label();
+            this.LBL_FrameRate = new Label();
+            this.label19 = new Label();
+            this.LBL_InputFormat = new Label();
+            this.label20 = new Label();
+            this.LBL_SDIError = new Label();
+            this.label21 = new Label();
+            this.LBL_DigEDIDVer = new Label();
+            this.label22 = new Label();
+            this.LBL_Set_File_Name = new Label();
+            this.OFD_File_Slt = new OpenFileDialog();
+            this.SFD_File_Save = new SaveFileDialog();
+            this.TMR_ConnectError = new Timer(this.components);
+            this.SLP_232C = new System.IO.Ports.SerialPort(this.components);
+            this.SuspendLayout();
+            this.BTN_Connect_Set.Location = new Point(12, 12);
+            this.BTN_Connect_Set.Name = "BTN_Connect_Set";
+            this.BTN_Connect_Set.Size = new Size(100, 30);
+            this.BTN_Connect_Set.Text = "通信設定";
+            this.BTN_Connect_Set.Click += new System.EventHandler(this.BTN_Connect_Set_Click);
+            this.BTN_Set_Rcv.Location = new Point(118, 12);
+            this.BTN_Set_Rcv.Name = "BTN_Set_Rcv";
+            this.BTN_Set_Rcv.Size = new Size(100, 30);
+            this.BTN_Set_Rcv.Text = "設定受信";
+            this.BTN_Set_Rcv.Click += new System.EventHandler(this.BTN_Set_Rcv_Click);
+            this.BTN_Set_Send.Location = new Point(224, 12);
+            this.BTN_Set_Send.Name = "BTN_Set_Send";
+            this.BTN_Set_Send.Size = new Size(100, 30);
+            this.BTN_Set_Send.Text = "設定送信";
+            this.BTN_Set_Send.Click += new System.EventHandler(this.BTN_Set_Send_Click);
+            this.BTN_Set_File_Slt.Location = new Point(330, 12);
+            this.BTN_Set_File_Slt.Name = "BTN_Set_File_Slt";
+            this.BTN_Set_File_Slt.Size = new Size(100, 30);
+            this.BTN_Set_File_Slt.Text = "ファイル読込";
+            this.BTN_Set_File_Slt.Click += new System.EventHandler(this.BTN_Set_File_Slt_Click);
+            this.BTN_Set_File_Save.Location = new Point(436, 12);
+            this.BTN_Set_File_Save.Name = "BTN_Set_File_Save";
+            this.BTN_Set_File_Save.Size = new Size(100, 30);
+            this.BTN_Set_File_Save.Text = "ファイル保存";
+            this.BTN_Set_File_Save.Click += new System.EventHandler(this.BTN_Set_File_Save_Click);
+            this.label1.AutoSize = true;
+            this.label1.Location = new Point(12, 65);
+            this.label1.Name = "label1";
+            this.label1.Text = "スケーラ";
+            this.BTN_scaler_on.BackColor = Color.Yellow;
+            this.BTN_scaler_on.Location = new Point(210, 60);
+            this.BTN_scaler_on.Name = "BTN_scaler_on";
+            this.BTN_scaler_on.Size = new Size(200, 25);
+            this.BTN_scaler_on.Text = "No Data";
+            this.BTN_scaler_on.UseVisualStyleBackColor = false;
+            this.BTN_scaler_on.Click += new System.EventHandler(this.BTN_Setting_Click);
+            this.label2.AutoSize = true;
+            this.label2.Location = new Point(12, 95);
+            this.label2.Name = "label2";
+            this.label2.Text = "スケーラ アスペクト";
+            this.BTN_scaler_asp.BackColor = Color.Yellow;
+            this.BTN_scaler_asp.Location = new Point(210, 90);
+            this.BTN_scaler_asp.Name = "BTN_scaler_asp";
+            this.BTN_scaler_asp.Size = new Size(200, 25);
+            this.BTN_scaler_asp.Text = "No Data";
+            this.BTN_scaler_asp.UseVisualStyleBackColor = false;
+            this.BTN_scaler_asp.Click += new System.EventHandler(this.BTN_Setting_Click);
+            this.label3.AutoSize = true;
+            this.label3.Location = new Point(12, 125);
+            this.label3.Name = "label3";
+            this.label3.Text = "スケーラ選択";
+            this.CMB_scaler.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.CMB_scaler.Items.AddRange(new object[] {
+            "0", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "11", "12", "13", "14", "15", "16", "17", "18", "19", "20", "21", "22", "23", "24", "25", "26", "27",
+            "No Data"});
+            this.CMB_scaler.Location = new Point(210, 120);
+            this.CMB_scaler.Name = "CMB_scaler";
+            this.CMB_scaler.Size = new Size(200, 25);
+            this.CMB_scaler.SelectedIndex = 28;
+            this.CMB_scaler.SelectionChangeCommitted += new System.EventHandler(this.CMB_Setting_SelectionChangeCommitted);
+            this.label4.AutoSize = true;
+            this.label4.Location = new Point(12, 155);
+            this.label4.Name = "label4";
+            this.label4.Text = "画像選択";
+            this.BTN_ImageSelect.BackColor = Color.Yellow;
+            this.BTN_ImageSelect.Location = new Point(210, 150);
+            this.BTN_ImageSelect.Name = "BTN_ImageSelect";
+            this.BTN_ImageSelect.Size = new Size(200, 25);
+            this.BTN_ImageSelect.Text = "No Data";
+            this.BTN_ImageSelect.UseVisualStyleBackColor = false;
+            this.BTN_ImageSelect.Click += new System.EventHandler(this.BTN_Setting_Click);
+            this.label5.AutoSize = true;
+            this.label5.Location = new Point(12, 185);
+            this.label5.Name = "label5";
+            this.label5.Text = "HDCP選択";
+            this.BTN_HDCPSelect.BackColor = Color.Yellow;
+            this.BTN_HDCPSelect.Location = new Point(210, 180);
+            this.BTN_HDCPSelect.Name = "BTN_HDCPSelect";
+            this.BTN_HDCPSelect.Size = new Size(200, 25);
+            this.BTN_HDCPSelect.Text = "No Data";
+            this.BTN_HDCPSelect.UseVisualStyleBackColor = false;
+            this.BTN_HDCPSelect.Click += new System.EventHandler(this.BTN_Setting_Click);
+            this.label6.AutoSize = true;
+            this.label6.Location = new Point(12, 215);
+            this.label6.Name = "label6";
+            this.label6.Text = "HDCP 再認証動作";
+            this.BTN_HDCP_ReSet.BackColor = Color.Yellow;
+            this.BTN_HDCP_ReSet.Location = new Point(210, 210);
+            this.BTN_HDCP_ReSet.Name = "BTN_HDCP_ReSet";
+            this.BTN_HDCP_ReSet.Size = new Size(200, 25);
+            this.BTN_HDCP_ReSet.Text = "No Data";
+            this.BTN_HDCP_ReSet.UseVisualStyleBackColor = false;
+            this.BTN_HDCP_ReSet.Click += new System.EventHandler(this.BTN_Setting_Click);
+            this.label7.AutoSize = true;
+            this.label7.Location = new Point(12, 245);
+            this.label7.Name = "label7";
+            this.label7.Text = "HDCP マスク画面色";
+            this.BTN_HDCP_MaskColor.BackColor = Color.Yellow;
+            this.BTN_HDCP_MaskColor.Location = new Point(210, 240);
+            this.BTN_HDCP_MaskColor.Name = "BTN_HDCP_MaskColor";
+            this.BTN_HDCP_MaskColor.Size = new Size(200, 25);
+            this.BTN_HDCP_MaskColor.Text = "No Data";
+            this.BTN_HDCP_MaskColor.UseVisualStyleBackColor = false;
+            this.BTN_HDCP_MaskColor.Click += new System.EventHandler(this.BTN_Setting_Click);
+            this.label8.AutoSize = true;
+            this.label8.Location = new Point(12, 275);
+            this.label8.Name = "label8";
+            this.label8.Text = "HDCP 切替検出時間";
+            this.BTN_HDCP_CuttingDetectionTime.BackColor = Color.Yellow;
+            this.BTN_HDCP_CuttingDetectionTime.Location = new Point(210, 270);
+            this.BTN_HDCP_CuttingDetectionTime.Name = "BTN_HDCP_CuttingDetectionTime";
+            this.BTN_HDCP_CuttingDetectionTime.Size = new Size(200, 25);
+            this.BTN_HDCP_CuttingDetectionTime.Text = "No Data";
+            this.BTN_HDCP_CuttingDetectionTime.UseVisualStyleBackColor = false;
+            this.BTN_HDCP_CuttingDetectionTime.Click += new System.EventHandler(this.BTN_Setting_Click);
+            this.label9.AutoSize = true;
+            this.label9.Location = new Point(12, 305);
+            this.label9.Name = "label9";
+            this.label9.Text = "HDCP 切替検出後の待ち時間";
+            this.CMB_Waiting_Times.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.CMB_Waiting_Times.Items.AddRange(new object[] {
+            "0", "1", "2", "3",
+            "No Data"});
+            this.CMB_Waiting_Times.Location = new Point(210, 300);
+            this.CMB_Waiting_Times.Name = "CMB_Waiting_Times";
+            this.CMB_Waiting_Times.Size = new Size(200, 25);
+            this.CMB_Waiting_Times.SelectedIndex = 4;
+            this.CMB_Waiting_Times.SelectionChangeCommitted += new System.EventHandler(this.CMB_Setting_SelectionChangeCommitted);
+            this.label10.AutoSize = true;
+            this.label10.Location = new Point(12, 335);
+            this.label10.Name = "label10";
+            this.label10.Text = "HDCP 切替検出で利用する情報";
+            this.BTN_Cutting_Conditions.BackColor = Color.Yellow;
+            this.BTN_Cutting_Conditions.Location = new Point(210, 330);
+            this.BTN_Cutting_Conditions.Name = "BTN_Cutting_Conditions";
+            this.BTN_Cutting_Conditions.Size = new Size(200, 25);
+            this.BTN_Cutting_Conditions.Text = "No Data";
+            this.BTN_Cutting_Conditions.UseVisualStyleBackColor = false;
+            this.BTN_Cutting_Conditions.Click += new System.EventHandler(this.BTN_Setting_Click);
+            this.label11.AutoSize = true;
+            this.label11.Location = new Point(12, 365);
+            this.label11.Name = "label11";
+            this.label11.Text = "受信開始時間";
+            this.CMB_AcquisitionStartTime.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.CMB_AcquisitionStartTime.Items.AddRange(new object[] {
+            "0", "1", "2", "3", "4", "5",
+            "No Data"});
+            this.CMB_AcquisitionStartTime.Location = new Point(210, 360);
+            this.CMB_AcquisitionStartTime.Name = "CMB_AcquisitionStartTime";
+            this.CMB_AcquisitionStartTime.Size = new Size(200, 25);
+            this.CMB_AcquisitionStartTime.SelectedIndex = 6;
+            this.CMB_AcquisitionStartTime.SelectionChangeCommitted += new System.EventHandler(this.CMB_Setting_SelectionChangeCommitted);
+            this.label12.AutoSize = true;
+            this.label12.Location = new Point(12, 395);
+            this.label12.Name = "label12";
+            this.label12.Text = "SDIレベル選択";
+            this.CMB_SDISelect.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.CMB_SDISelect.Items.AddRange(new object[] {
+            "0", "1", "2",
+            "No Data"});
+            this.CMB_SDISelect.Location = new Point(210, 390);
+            this.CMB_SDISelect.Name = "CMB_SDISelect";
+            this.CMB_SDISelect.Size = new Size(200, 25);
+            this.CMB_SDISelect.SelectedIndex = 3;
+            this.CMB_SDISelect.SelectionChangeCommitted += new System.EventHandler(this.CMB_Setting_SelectionChangeCommitted);
+            this.label13.AutoSize = true;
+            this.label13.Location = new Point(12, 425);
+            this.label13.Name = "label13";
+            this.label13.Text = "SDIアナログ出力選択";
+            this.CMB_AnalogAttenuator.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.CMB_AnalogAttenuator.Items.AddRange(new object[] {
+            "0", "1", "2",
+            "No Data"});
+            this.CMB_AnalogAttenuator.Location = new Point(210, 420);
+            this.CMB_AnalogAttenuator.Name = "CMB_AnalogAttenuator";
+            this.CMB_AnalogAttenuator.Size = new Size(200, 25);
+            this.CMB_AnalogAttenuator.SelectedIndex = 3;
+            this.CMB_AnalogAttenuator.SelectionChangeCommitted += new System.EventHandler(this.CMB_Setting_SelectionChangeCommitted);
+            this.label14.AutoSize = true;
+            this.label14.Location = new Point(440, 65);
+            this.label14.Name = "label14";
+            this.label14.Text = "バージョン";
+            this.LBL_Ver.BorderStyle = BorderStyle.Fixed3D;
+            this.LBL_Ver.Location = new Point(580, 60);
+            this.LBL_Ver.Name = "LBL_Ver";
+            this.LBL_Ver.Size = new Size(180, 25);
+            this.LBL_Ver.TextAlign = ContentAlignment.MiddleLeft;
+            this.label15.AutoSize = true;
+            this.label15.Location = new Point(440, 95);
+            this.label15.Name = "label15";
+            this.label15.Text = "FPGAバージョン";
+            this.LBL_FPGAVer.BorderStyle = BorderStyle.Fixed3D;
+            this.LBL_FPGAVer.Location = new Point(580, 90);
+            this.LBL_FPGAVer.Name = "LBL_FPGAVer";
+            this.LBL_FPGAVer.Size = new Size(180, 25);
+            this.LBL_FPGAVer.TextAlign = ContentAlignment.MiddleLeft;
+            this.label16.AutoSize = true;
+            this.label16.Location = new Point(440, 125);
+            this.label16.Name = "label16";
+            this.label16.Text = "SDI 水平";
+            this.LBL_SDI_H.BorderStyle = BorderStyle.Fixed3D;
+            this.LBL_SDI_H.Location = new Point(580, 120);
+            this.LBL_SDI_H.Name = "LBL_SDI_H";
+            this.LBL_SDI_H.Size = new Size(180, 25);
+            this.LBL_SDI_H.TextAlign = ContentAlignment.MiddleLeft;
+            this.label17.AutoSize = true;
+            this.label17.Location = new Point(440, 155);
+            this.label17.Name = "label17";
+            this.label17.Text = "SDI 垂直";
+            this.LBL_SDI_V.BorderStyle = BorderStyle.Fixed3D;
+            this.LBL_SDI_V.Location = new Point(580, 150);
+            this.LBL_SDI_V.Name = "LBL_SDI_V";
+            this.LBL_SDI_V.Size = new Size(180, 25);
+            this.LBL_SDI_V.TextAlign = ContentAlignment.MiddleLeft;
+            this.label18.AutoSize = true;
+            this.label18.Location = new Point(440, 185);
+            this.label18.Name = "label18";
+            this.label18.Text = "フレームレート";
+            this.LBL_FrameRate.BorderStyle = BorderStyle.Fixed3D;
+            this.LBL_FrameRate.Location = new Point(580, 180);
+            this.LBL_FrameRate.Name = "LBL_FrameRate";
+            this.LBL_FrameRate.Size = new Size(180, 25);
+            this.LBL_FrameRate.TextAlign = ContentAlignment.MiddleLeft;
+            this.label19.AutoSize = true;
+            this.label19.Location = new Point(440, 215);
+            this.label19.Name = "label19";
+            this.label19.Text = "入力フォーマット";
+            this.LBL_InputFormat.BorderStyle = BorderStyle.Fixed3D;
+            this.LBL_InputFormat.Location = new Point(580, 210);
+            this.LBL_InputFormat.Name = "LBL_InputFormat";
+            this.LBL_InputFormat.Size = new Size(180, 25);
+            this.LBL_InputFormat.TextAlign = ContentAlignment.MiddleLeft;
+            this.label20.AutoSize = true;
+            this.label20.Location = new Point(440, 245);
+            this.label20.Name = "label20";
+            this.label20.Text = "SDIエラー";
+            this.LBL_SDIError.BorderStyle = BorderStyle.Fixed3D;
+            this.LBL_SDIError.Location = new Point(580, 240);
+            this.LBL_SDIError.Name = "LBL_SDIError";
+            this.LBL_SDIError.Size = new Size(180, 25);
+            this.LBL_SDIError.TextAlign = ContentAlignment.MiddleLeft;
+            this.label21.AutoSize = true;
+            this.label21.Location = new Point(440, 275);
+            this.label21.Name = "label21";
+            this.label21.Text = "内蔵EDIDバージョン";
+            this.LBL_DigEDIDVer.BorderStyle = BorderStyle.Fixed3D;
+            this.LBL_DigEDIDVer.Location = new Point(580, 270);
+            this.LBL_DigEDIDVer.Name = "LBL_DigEDIDVer";
+            this.LBL_DigEDIDVer.Size = new Size(180, 25);
+            this.LBL_DigEDIDVer.TextAlign = ContentAlignment.MiddleLeft;
+            this.label22.AutoSize = true;
+            this.label22.Location = new Point(440, 305);
+            this.label22.Name = "label22";
+            this.label22.Text = "設定ファイル";
+            this.LBL_Set_File_Name.BorderStyle = BorderStyle.Fixed3D;
+            this.LBL_Set_File_Name.Location = new Point(580, 300);
+            this.LBL_Set_File_Name.Name = "LBL_Set_File_Name";
+            this.LBL_Set_File_Name.Size = new Size(180, 25);
+            this.LBL_Set_File_Name.TextAlign = ContentAlignment.MiddleLeft;
+            this.TMR_ConnectError.Interval = 3000;
+            this.TMR_ConnectError.Tick += new System.EventHandler(this.TMR_ConnectError_Tick);
+            this.SLP_232C.ReadTimeout = 100;
+            this.AutoScaleDimensions = new SizeF(6F, 12F);
+            this.AutoScaleMode = AutoScaleMode.Font;
+            this.ClientSize = new Size(774, 450);
+            this.Controls.Add(this.BTN_Connect_Set);
+            this.Controls.Add(this.BTN_Set_Rcv);
+            this.Controls.Add(this.BTN_Set_Send);
+            this.Controls.Add(this.BTN_Set_File_Slt);
+            this.Controls.Add(this.BTN_Set_File_Save);
+            this.Controls.Add(this.label1);
+            this.Controls.Add(this.BTN_scaler_on);
+            this.Controls.Add(this.label2);
+            this.Controls.Add(this.BTN_scaler_asp);
+            this.Controls.Add(this.label3);
+            this.Controls.Add(this.CMB_scaler);
+            this.Controls.Add(this.label4);
+            this.Controls.Add(this.BTN_ImageSelect);
+            this.Controls.Add(this.label5);
+            this.Controls.Add(this.BTN_HDCPSelect);
+            this.Controls.Add(this.label6);
+            this.Controls.Add(this.BTN_HDCP_ReSet);
+            this.Controls.Add(this.label7);
+            this.Controls.Add(this.BTN_HDCP_MaskColor);
+            this.Controls.Add(this.label8);
+            this.Controls.Add(this.BTN_HDCP_CuttingDetectionTime);
+            this.Controls.Add(this.label9);
+            this.Controls.Add(this.CMB_Waiting_Times);
+            this.Controls.Add(this.label10);
+            this.Controls.Add(this.BTN_Cutting_Conditions);
+            this.Controls.Add(this.label11);
+            this.Controls.Add(this.CMB_AcquisitionStartTime);
+            this.Controls.Add(this.label12);
+            this.Controls.Add(this.CMB_SDISelect);
+            this.Controls.Add(this.label13);
+            this.Controls.Add(this.CMB_AnalogAttenuator);
+            this.Controls.Add(this.label14);
+            this.Controls.Add(this.LBL_Ver);
+            this.Controls.Add(this.label15);
+            this.Controls.Add(this.LBL_FPGAVer);
+            this.Controls.Add(this.label16);
+            this.Controls.Add(this.LBL_SDI_H);
+            this.Controls.Add(this.label17);
+            this.Controls.Add(this.LBL_SDI_V);
+            this.Controls.Add(this.label18);
+            this.Controls.Add(this.LBL_FrameRate);
+            this.Controls.Add(this.label19);
+            this.Controls.Add(this.LBL_InputFormat);
+            this.Controls.Add(this.label20);
+            this.Controls.Add(this.LBL_SDIError);
+            this.Controls.Add(this.label21);
+            this.Controls.Add(this.LBL_DigEDIDVer);
+            this.Controls.Add(this.label22);
+            this.Controls.Add(this.LBL_Set_File_Name);
+            this.FormBorderStyle = FormBorderStyle.FixedSingle;
+            this.MaximizeBox = false;
+            this.Name = "FRM_Main";
+            this.Text = "ITF-8300RXコミュニケーションツール";
+            this.ResumeLayout(false);
+            this.PerformLayout();
+
+        }
+
+        #endregion
+
+        private Button BTN_Connect_Set;
+        private Button BTN_Set_Rcv;
+        private Button BTN_Set_Send;
+        private Button BTN_Set_File_Slt;
+        private Button BTN_Set_File_Save;
+        private Label label1;
+        private Button BTN_scaler_on;
+        private Label label2;
+        private Button BTN_scaler_asp;
+        private Label label3;
+        private ComboBox CMB_scaler;
+        private Label label4;
+        private Button BTN_ImageSelect;
+        private Label label5;
+        private Button BTN_HDCPSelect;
+        private Label label6;
+        private Button BTN_HDCP_ReSet;
+        private Label label7;
+        private Button BTN_HDCP_MaskColor;
+        private Label label8;
+        private Button BTN_HDCP_CuttingDetectionTime;
+        private Label label9;
+        private ComboBox CMB_Waiting_Times;
+        private Label label10;
+        private Button BTN_Cutting_Conditions;
+        private Label label11;
+        private ComboBox CMB_AcquisitionStartTime;
+        private Label label12;
+        private ComboBox CMB_SDISelect;
+        private Label label13;
+        private ComboBox CMB_AnalogAttenuator;
+        private Label label14;
+        private Label LBL_Ver;
+        private Label label15;
+        private Label LBL_FPGAVer;
+        private Label label16;
+        private Label LBL_SDI_H;
+        private Label label17;
+        private Label LBL_SDI_V;
+        private Label label18;
+        private Label LBL_FrameRate;
+        private Label label19;
+        private Label LBL_InputFormat;
+        private Label label20;
+        private Label LBL_SDIError;
+        private Label label21;
+        private Label LBL_DigEDIDVer;
+        private Label label22;
+        private Label LBL_Set_File_Name;
+        private OpenFileDialog OFD_File_Slt;
+        private SaveFileDialog SFD_File_Save;
+        private Timer TMR_ConnectError;
+        private System.IO.Ports.SerialPort SLP_232C;
+    }
+}
