@@ -404,7 +404,7 @@ namespace ITF_8300RXTool
                     // すべてのCOMポートをコンボボックスに設定し
                     // 前回のCOMポートを選択状態にする
                     // 該当COMポートが無い場合はリストの最初を選択
-                    Regex r = new Regex("(COM" + (nCOMPort + 1) + ")");
+                    Regex r = new Regex(@"\(COM" + (nCOMPort + 1) + @"\)");
                     if (sDevice != null)
                     {
                         foreach (string s in sDevice)
@@ -796,7 +796,7 @@ namespace ITF_8300RXTool
                 }
 
                 // スケーラ選択
-                CMB_scaler.SelectedIndex = Set_Data.btscaler;
+                CMB_scaler.SelectedIndex = (Set_Data.btscaler < CMB_scaler.Items.Count) ? Set_Data.btscaler : -1;
 
                 if (Set_Data.btscaler == 1)
                 {
@@ -896,7 +896,7 @@ namespace ITF_8300RXTool
                     }
                 }
 
-                CMB_Waiting_Times.SelectedIndex = Set_Data.btBTN_Waiting_Times;
+                CMB_Waiting_Times.SelectedIndex = (Set_Data.btBTN_Waiting_Times < CMB_Waiting_Times.Items.Count) ? Set_Data.btBTN_Waiting_Times : -1;
 
                 if (Set_Data.btBTN_Waiting_Times == 0)
                 {
@@ -912,7 +912,7 @@ namespace ITF_8300RXTool
                 }
 
                 // 受信開始時間
-                CMB_AcquisitionStartTime.SelectedIndex = Set_Data.btAcquisitionStartTime;
+                CMB_AcquisitionStartTime.SelectedIndex = (Set_Data.btAcquisitionStartTime < CMB_AcquisitionStartTime.Items.Count) ? Set_Data.btAcquisitionStartTime : -1;
 
                 if (Set_Data.btAcquisitionStartTime == 0)
                 {
@@ -928,7 +928,7 @@ namespace ITF_8300RXTool
                 }
 
                 //SDIレベル選択
-                CMB_SDISelect.SelectedIndex = Set_Data.btSDISelect;
+                CMB_SDISelect.SelectedIndex = (Set_Data.btSDISelect < CMB_SDISelect.Items.Count) ? Set_Data.btSDISelect : -1;
                 if (Set_Data.btSDISelect == 0)
                 {
                     CMB_SDISelect.BackColor = Color.FromArgb(0xff, 0xc0, 0xc0);
@@ -947,7 +947,7 @@ namespace ITF_8300RXTool
                 }
 
                 //SDIアナログ出力選択
-                CMB_AnalogAttenuator.SelectedIndex = Set_Data.btAnalogAttenuator;
+                CMB_AnalogAttenuator.SelectedIndex = (Set_Data.btAnalogAttenuator < CMB_AnalogAttenuator.Items.Count) ? Set_Data.btAnalogAttenuator : -1;
                 if (Set_Data.btAnalogAttenuator == 0)
                 {
                     CMB_AnalogAttenuator.BackColor = Color.FromArgb(0xc0, 0xff, 0xc0);

@@ -53,6 +53,13 @@ namespace ITF_8300RXTool.Tests
                 Assert.Equal(1, scaler.SelectedIndex);
                 Assert.DoesNotContain("No Data", scaler.Items.Cast<object>());
                 Assert.False(Ui.Get<bool>(f, "bConnected"));
+
+                // An out-of-range value, now that "No Data" is gone, must not stop the controls after it.
+                unit.btSettings[2] = 28;
+                unit.btSettings[12] = 2;
+                Assert.Equal("設定受信に成功しました", Ui.Run(() => Ui.Click(Btn(f, "BTN_Set_Rcv")), 2).Last());
+                Assert.Equal(-1, scaler.SelectedIndex);
+                Assert.Equal(2, Ui.Get<ComboBox>(f, "CMB_AnalogAttenuator").SelectedIndex);
             }
         }
 
