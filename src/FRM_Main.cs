@@ -462,9 +462,8 @@ namespace ITF_8300RXTool
                         }
                     }
                 }
-                catch (Exception Ex)
+                catch
                 {
-                    string s = Ex.Message;
                 }
 
                 FM_Cnt.TXT_IPAdress.Text = sSendIP;
@@ -557,7 +556,7 @@ namespace ITF_8300RXTool
             }
             catch(Exception Ex)
             {
-                MessageBox.Show("通信設定エラーです。" + Ex.Message.ToString(), "ITF-8300RXコミュニケーションツール", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show("通信設定エラーです。" + Ex.Message, "ITF-8300RXコミュニケーションツール", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
         }
 
@@ -961,9 +960,8 @@ namespace ITF_8300RXTool
                     CMB_AnalogAttenuator.BackColor = Color.FromArgb(0xff, 0xc0, 0xc0);
                 }
             }
-            catch (Exception Ex)
+            catch
             {
-                string s = Ex.Message;
             }
         }
 
