@@ -546,11 +546,11 @@ namespace ITF_8300RXTool
                     // If the TCP type has no selection, nConnectType keeps its previous value.
                     if (FM_Cnt.CMB_TcpType.SelectedIndex == 0)
                     {
-                        nConnectType = 2; // TCP TCP SERVER
+                        nConnectType = 2; // TCP SERVER
                     }
                     else if (FM_Cnt.CMB_TcpType.SelectedIndex == 1)
                     {
-                        nConnectType = 3; // TCP TCP CLIENT
+                        nConnectType = 3; // TCP CLIENT
                     }
                 }
             }
