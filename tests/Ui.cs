@@ -14,7 +14,7 @@ using Xunit;
 namespace ITF_8300RXTool.Tests
 {
     /// <summary>
-    /// Reaches FRM_Main's private members, and answers the message boxes and file dialogs that a job shows.
+    /// Reaches FRM_Main's private members, and answers the message boxes and file dialogs that the tool shows.
     /// </summary>
     static class Ui
     {
